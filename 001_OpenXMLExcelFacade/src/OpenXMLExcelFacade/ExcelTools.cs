@@ -23,10 +23,10 @@ namespace OpenXMLExcelFacade {
     public uint addCellFormat(SpreadsheetDocument spreadsheet, CellFormat f) {
       Stylesheet ss = spreadsheet.WorkbookPart.WorkbookStylesPart.Stylesheet;
       CellFormats cM = ss.CellFormats;
-      // This returns the old Count as the new index, but it does not increase Count, unlike
-      // createCellFormat.
+      // This returns the old Count as the new index and increases Count, like createCellFormat.
       uint fId = ((uint)(cM.Count));
       cM.Append(f);
+      cM.Count = fId + 1;
       return fId;
     }
     
@@ -267,16 +267,16 @@ namespace OpenXMLExcelFacade {
         // locale.
         if (DateTime.TryParse(dataRow[i].ToString(), out dt)) {
           // The style ids are read from fields that nothing here assigns. Until they are set, the
-          // casts give null and the cell carries no style.
-          styleIndex = ((uint?)(_dateStyleId));
+          // reads give null and the cell carries no style.
+          styleIndex = _dateStyleId?.Value;
           cell = createValueCell(i + 1, rowIndex, dt.ToOADate().ToString(), styleIndex);
         }
         else if (int.TryParse(dataRow[i].ToString(), out n)) {
-          styleIndex = ((uint?)(_numberStyleId));
+          styleIndex = _numberStyleId?.Value;
           cell = createValueCell(i + 1, rowIndex, n, styleIndex);
         }
         else if (double.TryParse(dataRow[i].ToString(), out fnum)) {
-          styleIndex = ((uint?)(_doubleStyleId));
+          styleIndex = _doubleStyleId?.Value;
           cell = createValueCell(i + 1, rowIndex, fnum, styleIndex);
         }
         else {
