@@ -61,6 +61,17 @@ namespace Tests
         }
 
         /// <summary>
+        /// The object model opens templates only, so a saved workbook is read back from a copy
+        /// named as a template.
+        /// </summary>
+        public static ExcelFacade.Workbook Reopen(string path)
+        {
+            string copy = Path.ChangeExtension(path, ".readback.xltx");
+            File.Copy(path, copy, true);
+            return new ExcelFacade.Application().Workbooks.Add(copy);
+        }
+
+        /// <summary>
         /// The cell as stored in the file, for what the library cannot read back.
         /// </summary>
         public static Cell ReadCell(string path, string sheetName, string reference)

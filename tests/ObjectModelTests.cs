@@ -16,17 +16,6 @@ namespace Tests
     /// </summary>
     public class ObjectModelTests
     {
-        /// <summary>
-        /// The object model opens templates only, so a saved workbook is read back from a copy
-        /// named as a template.
-        /// </summary>
-        static ExcelFacade.Workbook Reopen(string path)
-        {
-            string copy = Path.ChangeExtension(path, ".readback.xltx");
-            File.Copy(path, copy, true);
-            return new Application().Workbooks.Add(copy);
-        }
-
         [Fact]
         public void Template_ValuesFormatsAndNames_SurviveSaveAs()
         {
@@ -48,7 +37,7 @@ namespace Tests
             ws.Range["B7"].Value = new DateTime(2026, 5, 4, 8, 0, 0);
             wb.SaveAs(path, ExcelFacade.XlFileFormat.xlOpenXMLWorkbook, null, null, null, null, ExcelFacade.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
 
-            ExcelFacade.Worksheet back = Reopen(path).Worksheets[1];
+            ExcelFacade.Worksheet back = Files.Reopen(path).Worksheets[1];
             Assert.Equal("Sheet1", back.Name);
             Assert.Equal(12.5, back.Range["B3"].Value);
             Assert.Equal("text", back.Range["B4"].Value2);
