@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data.Odbc;
 using System.IO;
 using ExcelFacade;
 using Valdevel.Tools;
@@ -26,7 +27,8 @@ namespace Valdevel.NorReports
 
     /// <summary>
     /// Writes the reports of one run on a BackgroundWorker, so that a window gets Progressing1 and
-    /// Finished on its own thread. Each report is a copy of the template whose first worksheet
+    /// Finished on its own thread. The items are the measurement files, or else the values read
+    /// from the database through ODBC. Each report is a copy of the template whose first worksheet
     /// holds the measurement: name, mode, then one row per value under the headers Time,
     /// Parameter and Value.
     /// </summary>
@@ -66,7 +68,9 @@ namespace Valdevel.NorReports
         ReportGeneratorFinishedEventArgs Generate(BackgroundWorker worker, NorReportsCommandArgs args)
         {
             ReportGeneratorFinishedEventArgs result = new ReportGeneratorFinishedEventArgs();
-            int itemCount = args.FileNames.Length;
+            // Without files, a DSN makes one item: the values read from the database.
+            bool database = args.FileNames.Length == 0 && string.IsNullOrEmpty(args.DatabaseReportGeneratorArgs.DSN) == false;
+            int itemCount = database ? 1 : args.FileNames.Length;
             worker.ReportProgress(0, new ReportGeneratorProgressingEventArgs { CurrentItemIndex = -1, ItemCount = itemCount });
             // With StandardAllInOne every measurement goes into one report, else each into its own.
             Workbook workbook = null;
@@ -83,10 +87,10 @@ namespace Valdevel.NorReports
                 worker.ReportProgress(0, new ReportGeneratorProgressingEventArgs { CurrentItemIndex = i, ItemCount = itemCount });
                 try
                 {
-                    Measurement measurement = Measurement.Load(args.FileNames[i]);
+                    Measurement measurement = database ? ReadDatabase(args.DatabaseReportGeneratorArgs) : Measurement.Load(args.FileNames[i]);
                     if (workbook == null || args.StandardAllInOne == false)
                     {
-                        path = GetReportPath(args, Path.GetFileNameWithoutExtension(args.FileNames[args.StandardAllInOne ? 0 : i]));
+                        path = GetReportPath(args, database ? measurement.Name : Path.GetFileNameWithoutExtension(args.FileNames[args.StandardAllInOne ? 0 : i]));
                         workbook = new Application().Workbooks.Add(args.ReportTemplate);
                         sheet = workbook.Worksheets[1];
                         row = 1;
@@ -100,7 +104,7 @@ namespace Valdevel.NorReports
                 }
                 catch (Exception ex)
                 {
-                    string error = args.FileNames[i] + ": " + ex.Message;
+                    string error = (database ? args.DatabaseReportGeneratorArgs.DSN : args.FileNames[i]) + ": " + ex.Message;
                     result.Errors.Add(error);
                     m_Log.Append("Error: " + error);
                 }
@@ -110,6 +114,49 @@ namespace Valdevel.NorReports
                 Save(workbook, path, result);
             }
             return result;
+        }
+
+        /// <summary>
+        /// The values of one instrument's measurement, ordered by time, within the date-time
+        /// window and the repetitive date and time-of-day ranges; each bound only when given.
+        /// </summary>
+        static Measurement ReadDatabase(DatabaseReportGeneratorArgs db)
+        {
+            Measurement measurement = new Measurement { Name = db.MeasurementName };
+            using (OdbcConnection connection = new OdbcConnection("DSN=" + db.DSN + ";UID=" + db.User + ";PWD=" + db.Password))
+            using (OdbcCommand command = connection.CreateCommand())
+            {
+                connection.Open();
+                command.CommandText = "SELECT measured_at, parameter, value FROM measurement_values WHERE instrument_name = ? AND measurement_name = ?";
+                command.Parameters.AddWithValue("instrument", db.InstrumentName);
+                command.Parameters.AddWithValue("measurement", db.MeasurementName);
+                if (db.FromDateTime != default(DateTime))
+                {
+                    command.CommandText += " AND measured_at >= ?";
+                    command.Parameters.AddWithValue("from", db.FromDateTime);
+                }
+                if (db.ToDateTime != default(DateTime))
+                {
+                    command.CommandText += " AND measured_at <= ?";
+                    command.Parameters.AddWithValue("to", db.ToDateTime);
+                }
+                command.CommandText += " ORDER BY measured_at";
+                using (OdbcDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        MeasurementValue value = new MeasurementValue { Time = reader.GetDateTime(0), Parameter = reader.GetString(1), Value = reader.GetDouble(2) };
+                        if ((db.FromDateRepetitive == default(DateTime) || value.Time.Date >= db.FromDateRepetitive.Date) &&
+                            (db.ToDateRepetitive == default(DateTime) || value.Time.Date <= db.ToDateRepetitive.Date) &&
+                            (db.FromTimeRepetitive == default(DateTime) || value.Time.TimeOfDay >= db.FromTimeRepetitive.TimeOfDay) &&
+                            (db.ToTimeRepetitive == default(DateTime) || value.Time.TimeOfDay <= db.ToTimeRepetitive.TimeOfDay))
+                        {
+                            measurement.Values.Add(value);
+                        }
+                    }
+                }
+            }
+            return measurement;
         }
 
         /// <summary>
