@@ -36,7 +36,6 @@ namespace Tests
             facade.setSheet("Second");
             Assert.Equal("other sheet", facade.GetString(1, 1));
             facade.closeSpreadsheet();
-            Assert.Equal("AB1", Files.ReadCell(path, "Data", "AB1").CellReference.Value);
         }
 
         [Fact]

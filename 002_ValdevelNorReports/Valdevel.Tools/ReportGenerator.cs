@@ -104,16 +104,28 @@ namespace Valdevel.NorReports
                 }
                 catch (Exception ex)
                 {
-                    string error = (database ? args.DatabaseReportGeneratorArgs.DSN : args.FileNames[i]) + ": " + ex.Message;
-                    result.Errors.Add(error);
-                    m_Log.Append("Error: " + error);
+                    AddError(result, database ? args.DatabaseReportGeneratorArgs.DSN : args.FileNames[i], ex);
                 }
             }
             if (args.StandardAllInOne && workbook != null)
             {
-                Save(workbook, path, result);
+                try
+                {
+                    Save(workbook, path, result);
+                }
+                catch (Exception ex)
+                {
+                    AddError(result, path, ex);
+                }
             }
             return result;
+        }
+
+        void AddError(ReportGeneratorFinishedEventArgs result, string item, Exception ex)
+        {
+            string error = item + ": " + ex.Message;
+            result.Errors.Add(error);
+            m_Log.Append("Error: " + error);
         }
 
         /// <summary>
@@ -166,7 +178,7 @@ namespace Valdevel.NorReports
         /// </summary>
         static string GetReportPath(NorReportsCommandArgs args, string defaultName)
         {
-            string templateExtension = Path.GetExtension(args.ReportTemplate ?? "").ToLowerInvariant();
+            string templateExtension = Path.GetExtension(args.ReportTemplate);
             if (File.Exists(args.ReportTemplate) == false || (templateExtension != ".xltx" && templateExtension != ".xltm"))
             {
                 throw new InvalidOperationException("No report template (.xltx or .xltm): " + args.ReportTemplate);
