@@ -25,4 +25,5 @@ Port = 5432
 Database = norreports_test
 INI
 
-dotnet test Enterprise.sln
+dotnet build Enterprise.sln
+dotnet test Enterprise.sln --no-build
