@@ -65,7 +65,7 @@ namespace Valdevel.NorReports
                 {
                     _initialCurrentFolder = null;
                 }
-                _initialCurrentFolder.AddString("\\");
+                _initialCurrentFolder = _initialCurrentFolder.AddString("\\");
 
 
 
@@ -360,27 +360,25 @@ namespace Valdevel.NorReports
         /// </summary>
         private void LoadSettings()
         {
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true);
-            key.CreateSubKey("Valdevel");
-            key = key.OpenSubKey("Valdevel", true);
-            key.CreateSubKey("NorReports");
-            key = key.OpenSubKey("NorReports", true);
-
-            this.CurrentFolder = key.GetValue("CurrentFolder") as string;
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey valdevel = software.CreateSubKey("Valdevel"))
+            using (RegistryKey key = valdevel.CreateSubKey("NorReports"))
+            {
+                this.CurrentFolder = key.GetValue("CurrentFolder") as string;
+            }
         }
 
         private void SaveSettings()
         {
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true);
-            key.CreateSubKey("Valdevel");
-            key = key.OpenSubKey("Valdevel", true);
-            key.CreateSubKey("NorReports");
-            key = key.OpenSubKey("NorReports", true);
-
-            // An empty folder is not written, so the last saved folder stays in place.
-            if (string.IsNullOrEmpty(this.CurrentFolder) == false)
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey valdevel = software.CreateSubKey("Valdevel"))
+            using (RegistryKey key = valdevel.CreateSubKey("NorReports"))
             {
-                key.SetValue("CurrentFolder", this.CurrentFolder);
+                // An empty folder is not written, so the last saved folder stays in place.
+                if (string.IsNullOrEmpty(this.CurrentFolder) == false)
+                {
+                    key.SetValue("CurrentFolder", this.CurrentFolder);
+                }
             }
         }
 
