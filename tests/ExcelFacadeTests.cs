@@ -39,6 +39,78 @@ namespace Tests
         }
 
         [Fact]
+        public void Cells_EmptyCellsGiveNoValueAndColumnsStayInOrder()
+        {
+            string path = Path.Combine(Files.NewFolder(), "empty.xlsx");
+            var facade = new OpenXMLExcelFacade.ExcelFacade();
+            facade.createSpreadsheet(path, true);
+            facade.setSheet("Data");
+            facade.PutString(2, 28, "AB");
+            facade.PutInteger(2, 2, 5);
+            Assert.Equal(0, facade.GetInteger(2, 1));
+            Assert.Equal(0, facade.GetFloat(5, 1));
+            Assert.Null(facade.GetString(2, 3));
+            Assert.Null(facade.GetDate(1, 1));
+            facade.closeSpreadsheet();
+
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(path, false))
+            {
+                Assert.Equal(new[] { "B2", "AB2" }, Files.FindSheet(doc, "Data").Descendants<Cell>().Select(c => c.CellReference.Value));
+            }
+        }
+
+        [Fact]
+        public void Cells_NumbersAreWrittenAndReadInvariantUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            string path = Path.Combine(Files.NewFolder(), "culture.xlsx");
+            try
+            {
+                var facade = new OpenXMLExcelFacade.ExcelFacade();
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                facade.createSpreadsheet(path, true);
+                facade.setSheet("Data");
+                facade.PutFloat(1, 1, 55.25);
+                facade.closeSpreadsheet();
+                Assert.Equal("55.25", Files.ReadCell(path, "Data", "A1").CellValue.Text);
+
+                facade = new OpenXMLExcelFacade.ExcelFacade();
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                facade.createSpreadsheet(path, false);
+                facade.setSheet("Data");
+                Assert.Equal(55.25, facade.GetFloat(1, 1));
+                facade.closeSpreadsheet();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void Spreadsheet_AnExistingFileThatCannotBeOpenedIsNotOverwritten()
+        {
+            string path = Path.Combine(Files.NewFolder(), "notes.xlsx");
+            File.WriteAllText(path, "not a workbook");
+            Assert.ThrowsAny<System.Exception>(() => new OpenXMLExcelFacade.ExcelFacade().createSpreadsheet(path, false));
+            Assert.Equal("not a workbook", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void Sheets_ANewSheetTakesAnIdAfterTheHighest()
+        {
+            string path = Files.Make(Path.Combine(Files.NewFolder(), "gap.xlsx"), DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook);
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(path, true))
+            {
+                doc.WorkbookPart.Workbook.Descendants<Sheet>().First().SheetId = 3;
+            }
+            var facade = new OpenXMLExcelFacade.ExcelFacade();
+            facade.createSpreadsheet(path, false);
+            Assert.Equal(4, facade.setSheet("New"));
+            facade.closeSpreadsheet();
+        }
+
+        [Fact]
         public void Styles_NewWorkbookGetsTheDefaultStylesheetWithItsNormalStyle()
         {
             string path = Path.Combine(Files.NewFolder(), "styles.xlsx");
@@ -75,6 +147,10 @@ namespace Tests
             facade.PutInteger(2, 4, 1);
             facade.closeSpreadsheet();
 
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(path, false))
+            {
+                Assert.Null(doc.WorkbookPart.WorkbookStylesPart.Stylesheet.CellStyleFormats.Elements<CellFormat>().ElementAt(1).FormatId);
+            }
             Assert.Null(Files.ReadCell(path, "Sheet1", "A2").StyleIndex);
             Assert.Equal(1u, Files.ReadCell(path, "Sheet1", "B2").StyleIndex.Value);
             Assert.Equal(1u, Files.ReadCell(path, "Sheet1", "C2").StyleIndex.Value);
@@ -112,6 +188,28 @@ namespace Tests
                 Assert.Equal(new double[] { 7, 18.5 }, columns.Select(c => c.Width.Value));
             }
             Assert.True(File.Exists(template));
+        }
+
+        [Fact]
+        public void Admin_AWidthInsideAColumnRangeSplitsTheRange()
+        {
+            string path = Files.Make(Path.Combine(Files.NewFolder(), "cols.xlsx"), DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook);
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(path, true))
+            {
+                DocumentFormat.OpenXml.Spreadsheet.Worksheet sheet = Files.FindSheet(doc, "Sheet1");
+                sheet.InsertBefore(new Columns(new Column { Min = 1, Max = 5, Width = 9, CustomWidth = true }), sheet.GetFirstChild<SheetData>());
+            }
+            var facade = new OpenXMLExcelFacade.ExcelFacade();
+            facade.createSpreadsheet(path, false);
+            facade.setSheet("Sheet1");
+            facade.setColumnWidth(3, 20);
+            facade.closeSpreadsheet();
+
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(path, false))
+            {
+                Assert.Equal(new[] { (1u, 2u, 9.0), (3u, 3u, 20.0), (4u, 5u, 9.0) },
+                    Files.FindSheet(doc, "Sheet1").Descendants<Column>().Select(c => (c.Min.Value, c.Max.Value, c.Width.Value)));
+            }
         }
     }
 }

@@ -20,9 +20,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Sheet1 holds B1, a shared string "Title", and C1, the formula 1+1 with the cached value
-        /// 2; a second sheet "Other"; the defined names Total (Sheet1!$B$3) and Remote
-        /// (Other!$C$5); the named cell styles "Normal" and "Currency" (cellXfs 1, format 4).
+        /// Sheet1 holds B1, a shared string "Title", C1, the formula 1+1 with the cached value 2,
+        /// and E1, the boolean true; a second sheet "Other"; the defined names Total (Sheet1!$B$3)
+        /// and Remote (Other!$C$5); the named cell styles "Normal" and "Currency" (cellXfs 1, format 4).
         /// </summary>
         public static string Make(string path, SpreadsheetDocumentType type = SpreadsheetDocumentType.Template)
         {
@@ -47,7 +47,8 @@ namespace Tests
                     new DefinedName("Other!$C$5") { Name = "Remote" }));
                 AddSheet(wbp, sheets, "Sheet1", new Row(
                     new Cell { CellReference = "B1", DataType = CellValues.SharedString, CellValue = new CellValue("1") },
-                    new Cell { CellReference = "C1", CellFormula = new CellFormula("1+1"), CellValue = new CellValue("2") }) { RowIndex = 1 });
+                    new Cell { CellReference = "C1", CellFormula = new CellFormula("1+1"), CellValue = new CellValue("2") },
+                    new Cell { CellReference = "E1", DataType = CellValues.Boolean, CellValue = new CellValue("1") }) { RowIndex = 1 });
                 AddSheet(wbp, sheets, "Other");
             }
             return path;

@@ -62,6 +62,37 @@ namespace Tests
         }
 
         [Fact]
+        public void Range_EmptyBooleanAndLastColumnCellsAreRead()
+        {
+            ExcelFacade.Worksheet ws = new Application().Workbooks.Add(Files.Make(Path.Combine(Files.NewFolder(), "cells.xltx"))).Worksheets["Sheet1"];
+            Assert.Null(ws.Range["E9"].Value);
+            Assert.Null(ws.Range["A1"].Value);
+            Assert.Equal(true, ws.Range["E1"].Value);
+            ws.Range["XFD2"].Value = 4;
+            Assert.Equal(4.0, ws.Range[2, 16384].Value);
+        }
+
+        [Fact]
+        public void Range_ReachedFromAFormattedRange_AddsNoCellOutsideTheSheet()
+        {
+            string folder = Files.NewFolder();
+            string path = Path.Combine(folder, "indexed.xlsx");
+            ExcelFacade.Workbook wb = new Application().Workbooks.Add(Files.Make(Path.Combine(folder, "indexed.xltx")));
+            ExcelFacade.Range formatted = wb.Worksheets["Sheet1"].Range["B5"];
+            formatted.NumberFormat = "0.00";
+            formatted[6, 3].Value = 1.5;
+            formatted["Total"].Value = 2;
+            formatted["D7"].Value = 3;
+            wb.SaveAs(path, ExcelFacade.XlFileFormat.xlOpenXMLWorkbook, null, null, null, null, ExcelFacade.XlSaveAsAccessMode.xlNoChange, null, null, null, null, null);
+
+            using (SpreadsheetDocument saved = SpreadsheetDocument.Open(path, false))
+            {
+                Assert.Equal(new uint[] { 1, 3, 5, 6, 7 }, Files.FindSheet(saved, "Sheet1").Descendants<Row>().Select(r => r.RowIndex.Value));
+            }
+            Assert.Equal("0.00", Files.Reopen(path).Worksheets[1].Range["D7"].NumberFormat);
+        }
+
+        [Fact]
         public void NumberFormat_ExistingFormatIsReusedAndStyledCellKeepsItsOtherSettings()
         {
             string folder = Files.NewFolder();
@@ -120,7 +151,8 @@ namespace Tests
             table.Columns.Add("Count");
             table.Columns.Add("Level");
             table.Columns.Add("Name");
-            DataRow data = table.Rows.Add("2026-05-04 08:00:00", "7", "55.5", "Site A");
+            table.Columns.Add("Ratio");
+            DataRow data = table.Rows.Add("2026-05-04 08:00:00", "7", "55.5", "Site A", "1.5");
             DocumentFormat.OpenXml.Spreadsheet.Worksheet sheet = tools.getSheet(doc, "Data", out uint sheetId, true);
             sheet.GetFirstChild<SheetData>().Append(tools.createContentRow(data, 3));
             tools.GetCell(sheet, "A", 3, true, null).StyleIndex = format;
@@ -132,6 +164,7 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 5, 4, 8, 0, 0).ToOADate(), facade.GetFloat(3, 1));
             Assert.Equal(7, facade.GetInteger(3, 2));
             Assert.Equal(55.5, facade.GetFloat(3, 3));
+            Assert.Equal(1.5, facade.GetFloat(3, 5));
             facade.closeSpreadsheet();
             Assert.Equal("Site A", Files.ReadCell(path, "Data", "D3").InlineString.Text.Text);
             using (SpreadsheetDocument saved = SpreadsheetDocument.Open(path, false))

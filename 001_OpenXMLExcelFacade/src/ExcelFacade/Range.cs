@@ -104,8 +104,12 @@ namespace ExcelFacade
             get
             {
                 Cell c = m_App.m_OpenXMLExcel.GetCell(m_workSheet, colName, Convert.ToUInt32(row), false, null);
-                // CellValue is read before any type check, so an empty cell with no value throws
-                // here.
+                // A missing or empty cell gives null; an inline string keeps its text outside
+                // CellValue.
+                if (c == null || c.CellValue == null)
+                {
+                    return c?.InlineString?.InnerText;
+                }
                 m_Value = c.CellValue.Text;
                 // With no data type, the raw text is returned as it is stored.
                 if (c.DataType == null)
@@ -136,7 +140,8 @@ namespace ExcelFacade
                             m_Value = Convert.ToDateTime(c.CellValue.Text);
                             break;
                         case CellValues.Boolean:
-                            m_Value = Convert.ToBoolean(c.CellValue.Text);
+                            // Stored as 1 or 0.
+                            m_Value = c.CellValue.Text == "1";
                             break;
                         case CellValues.InlineString:
                             m_Value = c.CellValue.Text;
@@ -255,9 +260,11 @@ namespace ExcelFacade
                 Cell c = m_App.m_OpenXMLExcel.GetCell(m_workSheet, m_App.m_OpenXMLExcel.computeColumnName((uint)col), (uint)row, true, null);
                 if (c != null)
                 {
+                    // The new range carries this range's format as its default for writes; setting
+                    // the field, not the property, styles no cell before row and col are known.
                     return new Range(m_App, m_workSheet, m_currDoc, m_OwnerWorksheet)
                     {
-                        NumberFormat = NumberFormat,
+                        m_NumberFormat = NumberFormat,
                         row = row,
                         col = col,
                         colName = m_App.m_OpenXMLExcel.computeColumnName(Convert.ToUInt32(col))
@@ -294,7 +301,7 @@ namespace ExcelFacade
                     {
                         return new Range(m_App, m_workSheet, m_currDoc, m_OwnerWorksheet)
                         {
-                            NumberFormat = NumberFormat,
+                            m_NumberFormat = NumberFormat,
                             row = Convert.ToInt32(theRow),
                             col = m_App.m_OpenXMLExcel.computeColumnIndex(theCol),
                             colName = theCol
@@ -319,11 +326,12 @@ namespace ExcelFacade
                         theRow = m_Name.Substring(j);
                         Range rng = new Range(m_App, m_workSheet, m_currDoc, m_OwnerWorksheet);
                         {
-                            rng.NumberFormat = NumberFormat;
+                            rng.m_NumberFormat = NumberFormat;
                             rng.row = Convert.ToInt32(theRow);
                             rng.col = m_App.m_OpenXMLExcel.computeColumnIndex(theCol);
-                            // Column indexes above 16300 or below 0 are rejected.
-                            if (rng.col > 16300 || rng.col < 0)
+                            // Column indexes above 16384 (XFD), the last column of a sheet, or below 0
+                            // are rejected.
+                            if (rng.col > 16384 || rng.col < 0)
                             {
                                 throw new ArgumentOutOfRangeException();
                             }

@@ -64,9 +64,8 @@ namespace OpenXMLExcelFacade
             // Reading passes false for the create flag, so a missing cell is not added to the
             // sheet.
             Cell c = m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, false, null);
-            // Parsed with the current culture, and a cell without a value makes CellValue null and
-            // this line throws.
-            return int.Parse(c.CellValue.Text);
+            // A missing cell, or one without a value, reads as 0.
+            return c == null || c.CellValue == null ? 0 : int.Parse(c.CellValue.Text);
 		}
 
 		/// <summary>
@@ -91,10 +90,9 @@ namespace OpenXMLExcelFacade
 		public double GetFloat(int row, int col)
 		{
             Cell c = m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, false, null);
-            // Uses the current culture, unlike Range.Value, which parses numbers with the en-US
-            // format; text written with a '.' decimal separator may not parse under another
-            // culture.
-            return double.Parse(c.CellValue.Text);
+            // The file stores numbers with a '.' decimal separator, so they are parsed with the
+            // invariant culture whatever the thread's culture is; a missing or empty cell reads as 0.
+            return c == null || c.CellValue == null ? 0 : double.Parse(c.CellValue.Text, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -121,7 +119,7 @@ namespace OpenXMLExcelFacade
 		public string GetDate(int row, int col)
 		{
             Cell c = m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, false, null);
-            return c.CellValue.Text;
+            return c?.CellValue?.Text;
 		}
 
 		/// <summary>
@@ -146,7 +144,7 @@ namespace OpenXMLExcelFacade
 		public string GetString(int row, int col)
 		{
             Cell c = m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, false, null);
-            return c.CellValue.Text;
+            return c?.CellValue?.Text;
 		}
 
         /// <summary>

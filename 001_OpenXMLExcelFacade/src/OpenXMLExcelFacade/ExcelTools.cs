@@ -97,11 +97,10 @@ namespace OpenXMLExcelFacade {
     }
     
     public bool copySpreadsheet(string fromName, string toName) {
-      System.IO.FileStream fileSourceStream = new System.IO.FileStream(fromName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-      System.IO.FileStream fileDestinationStream = new System.IO.FileStream(toName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-      fileSourceStream.CopyTo(fileDestinationStream);
-      fileSourceStream.Close();
-      fileDestinationStream.Close();
+      using (System.IO.FileStream fileSourceStream = new System.IO.FileStream(fromName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+      using (System.IO.FileStream fileDestinationStream = new System.IO.FileStream(toName, System.IO.FileMode.Create, System.IO.FileAccess.Write)) {
+        fileSourceStream.CopyTo(fileDestinationStream);
+      }
       return true;
     }
     
@@ -134,8 +133,9 @@ namespace OpenXMLExcelFacade {
         }
       }
       CellStyleFormats cSFs = styles0.CellStyleFormats;
-      // ElementAt throws when styleName is not found, because refIndex stays -1.
-      CellFormat csf0 = cSFs.Elements<CellFormat>().ElementAt(refIndex);
+      // ElementAt throws when styleName is not found, because refIndex stays -1. The style format
+      // is copied, so the lookup leaves the workbook's own style formats as they are.
+      CellFormat csf0 = (CellFormat)cSFs.Elements<CellFormat>().ElementAt(refIndex).CloneNode(true);
       UInt32Value retVal = null;
       CellFormats cFs = styles0.CellFormats;
       // First() throws if no cell format refers to the style, so the null branch below never runs
@@ -262,10 +262,10 @@ namespace OpenXMLExcelFacade {
         Cell cell;
         
         // Order matters here: a date parse is tried first, then int, then double. A value that
-        // parses as a date is stored as an OLE Automation serial number, not as text. The
-        // constructor sets the invariant culture, so parsing does not depend on the machine
-        // locale.
-        if (DateTime.TryParse(dataRow[i].ToString(), out dt)) {
+        // parses as a date, and not as a number (the invariant culture reads "1.5" as January 5),
+        // is stored as an OLE Automation serial number, not as text. The constructor sets the
+        // invariant culture, so parsing does not depend on the machine locale.
+        if (!double.TryParse(dataRow[i].ToString(), out fnum) && DateTime.TryParse(dataRow[i].ToString(), out dt)) {
           // The style ids are read from fields that nothing here assigns. Until they are set, the
           // reads give null and the cell carries no style.
           styleIndex = _dateStyleId?.Value;
@@ -428,7 +428,8 @@ namespace OpenXMLExcelFacade {
         wbp = spreadsheet.WorkbookPart;
         s = wbp.Workbook.Descendants<Sheet>().Where((x) => (x.Name == sheetName)).First();
       }
-      catch {}
+      // Without bCreate a missing sheet is the lookup's error.
+      catch when (bCreate) {}
       if ((s == null) && (bCreate)) {
         wbp = spreadsheet.WorkbookPart;
         if ((wbp == null)) {
@@ -446,9 +447,9 @@ namespace OpenXMLExcelFacade {
           }
           s = new Sheet();
           s.Id = spreadsheet.WorkbookPart.GetIdOfPart(wp);
-          // The SheetId is the count of sheets plus 1. This can collide with an existing id if
+          // The SheetId follows the highest one, which may be above the count of sheets when
           // sheets were removed earlier.
-          s.SheetId = ((uint)(sheets.Elements().Count() + 1));
+          s.SheetId = ((uint)(sheets.Elements<Sheet>().Select((x) => (uint)x.SheetId).DefaultIfEmpty(0u).Max() + 1));
           s.Name = sheetName;
           
           // Next, append the sheet to the sheets collection
@@ -456,7 +457,6 @@ namespace OpenXMLExcelFacade {
         }
             }
       
-      // If the sheet is missing and bCreate is false, s is null here and this throws.
       sheetId = uint.Parse(s.SheetId.ToString());
       wp = (WorksheetPart)(wbp.GetPartById(s.Id));
       return wp.Worksheet;
@@ -498,13 +498,28 @@ namespace OpenXMLExcelFacade {
         newColumn.Width = width;
       }
       try {
-        // The match is on Max >= columnIndex, so a column range that spans the index counts as
-        // found unless its Max differs. In that case a single-column entry is inserted before the
-        // range.
+        // The match is on Max >= columnIndex: the first column range that spans the index or
+        // lies after it.
         column = worksheet.GetFirstChild<Columns>().Elements<Column>().Where( r => r.Max >= columnIndex).First();
       }
       catch {}
       
+      // A range of several columns that spans the index is split, so that the index gets an
+      // entry of its own and no entries overlap.
+      if ((column != null) && (column.Min <= columnIndex) && (column.Min != column.Max) && (createCell)) {
+        if (column.Min < columnIndex) {
+          Column before = (Column)column.CloneNode(true);
+          before.Max = columnIndex - 1;
+          column.InsertBeforeSelf(before);
+        }
+        if (column.Max > columnIndex) {
+          Column after = (Column)column.CloneNode(true);
+          after.Min = columnIndex + 1;
+          column.InsertAfterSelf(after);
+        }
+        column.Min = columnIndex;
+        column.Max = columnIndex;
+      }
       if (((column == null) && (createCell)) ||
            ((column != null) && (column.Max != columnIndex) && (createCell))) {
         // Columns must come before SheetData in the worksheet element order, so it is inserted
@@ -516,6 +531,11 @@ namespace OpenXMLExcelFacade {
         return newColumn;
       }
       
+      // The column's own entry takes the width too.
+      if ((column != null) && (width.HasValue) && (createCell)) {
+        column.Width = width;
+        column.CustomWidth = true;
+      }
       return column;
     }
     
@@ -528,30 +548,33 @@ namespace OpenXMLExcelFacade {
         newCell.StyleIndex = styleIndex.Value;
       }
       try {
-        // The same-length filter keeps "B1" from ordering after "AA1" by plain string comparison,
-        // so cells are inserted in column order within the row. The comparison ignores case.
+        // A longer reference has a later column, and references of the same length compare as
+        // strings, so "B1" is ordered before "AA1" and cells are inserted in column order within
+        // the row. The comparison ignores case.
         cell = row.Elements<Cell>().Where(
-                                          c => String.Compare(c.CellReference.Value, cellReference, true) >= 0 &&
-                                                c.CellReference.Value.Length == cellReference.Length
+                                          c => c.CellReference.Value.Length > cellReference.Length ||
+                                               (String.Compare(c.CellReference.Value, cellReference, true) >= 0 &&
+                                                c.CellReference.Value.Length == cellReference.Length)
                                           ).First();
       }
       catch {}
       
       // The new cell carries the requested style. An existing cell found at exactly this reference
-      // is returned unchanged, and its style is not updated.
+      // is returned unchanged, and its style is not updated; a later cell is no match.
       if (((cell == null) && (createCell)) ||
            ((cell != null) && (String.Compare(cell.CellReference.Value, cellReference, true) != 0) && (createCell))) {
         row.InsertBefore(newCell, cell);
         return newCell;
       }
       
-      return cell;
+      return (cell != null) && (String.Compare(cell.CellReference.Value, cellReference, true) == 0) ? cell : null;
     }
     
     public Cell GetCell(Worksheet worksheet, string columnName, uint rowIndex, object value, EnumValue<CellValues> valType, bool createCell, uint? styleIndex) {
       Cell cell = GetCell(worksheet, columnName, rowIndex, createCell, styleIndex);
       cell.CellValue = new CellValue();
-      cell.CellValue.Text = value.ToString();
+      // Numbers are written with a '.' decimal separator, as the file format requires.
+      cell.CellValue.Text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
       cell.DataType = valType;
       return cell;
     }
@@ -560,11 +583,11 @@ namespace OpenXMLExcelFacade {
       SpreadsheetDocument spreadsheet = null;
       
       try {
-        // Opens the file for editing if it exists and can be opened. Otherwise it creates a new
-        // workbook at the path, and an existing unreadable file is overwritten.
+        // Opens the file for editing if it exists. Otherwise it creates a new workbook at the
+        // path; an existing file that cannot be opened throws and is not overwritten.
         spreadsheet = SpreadsheetDocument.Open(Name, true);
       }
-      catch {}
+      catch when (!System.IO.File.Exists(Name)) {}
       
       if ((spreadsheet == null)) {
         spreadsheet = SpreadsheetDocument.Create(Name, SpreadsheetDocumentType.Workbook);
@@ -616,9 +639,10 @@ namespace OpenXMLExcelFacade {
       ext = ext.Replace("xltx", "xlsx");
       ext = ext.Replace("xltm", "xlsm");
       newName = System.IO.Path.GetTempFileName();
+      // GetTempFileName creates a zero-byte .tmp file, which is deleted as well as any file at the
+      // renamed path.
+      System.IO.File.Delete(newName);
       newName = System.IO.Path.ChangeExtension(newName, ext);
-      // GetTempFileName creates a zero-byte .tmp file. Only the renamed path is deleted, so the
-      // .tmp file stays on disk.
       System.IO.File.Delete(newName);
       copySpreadsheet(fromName, newName);
       tempOrg = createSpreadsheet(newName, false);

@@ -30,13 +30,13 @@ namespace OpenXMLExcelFacade
         public static SpreadsheetDocument createSpreadsheet(string Name, bool bCreate)
         {
             SpreadsheetDocument spreadsheetDocument = null;
-            // Any failure to open (missing file, or not a valid package) is swallowed so that the
-            // code below creates a new file at the same path instead.
+            // A missing file is created below instead; an existing file that cannot be opened
+            // throws and is not overwritten.
             try
             {
                 spreadsheetDocument = SpreadsheetDocument.Open(Name, true);
             }
-            catch (Exception e)
+            catch (Exception e) when (!File.Exists(Name))
             {
                 ;
             }
@@ -88,13 +88,13 @@ namespace OpenXMLExcelFacade
         /// </summary>
         public static bool copySpreadsheet(string fromName, string toName )
         {
-            FileStream sourceStream = new FileStream(fromName,
-                FileMode.Open, FileAccess.Read);
-            FileStream destinationStream = new FileStream(toName,
-                FileMode.Create, FileAccess.Write);
-            sourceStream.CopyTo(destinationStream);
-            sourceStream.Close();
-            destinationStream.Close();
+            using (FileStream sourceStream = new FileStream(fromName,
+                FileMode.Open, FileAccess.Read))
+            using (FileStream destinationStream = new FileStream(toName,
+                FileMode.Create, FileAccess.Write))
+            {
+                sourceStream.CopyTo(destinationStream);
+            }
             return true;
         }
         /// <summary>
@@ -126,9 +126,11 @@ namespace OpenXMLExcelFacade
             // ".xlsx".
             ext = ext.Replace("xltx", "xlsx");
             ext = ext.Replace("xltm", "xlsm");
-            // The temp file name gives a unique stem. Its extension is then swapped, and any file
-            // at the resulting path is deleted before the copy.
+            // The temp file name gives a unique stem. The zero-byte temp file is deleted, its
+            // extension is then swapped, and any file at the resulting path is deleted before the
+            // copy.
             newName = Path.GetTempFileName();
+            File.Delete(newName);
             newName = Path.ChangeExtension(newName, ext);
             File.Delete(newName);
             copySpreadsheet(fromName, newName);

@@ -39,6 +39,7 @@ namespace OpenXMLExcelFacade
             }
             set
             {
+                m_OwnerWorksheet.m_Workbook.Saved = false;
                 m_OwnerWorksheet.m_Workbook.m_currDoc.SelectWorksheet(m_sheetName);
                 for (int col = ucol; col <= lcol; col++)
                 {
@@ -74,12 +75,15 @@ namespace OpenXMLExcelFacade
                 {
                     return;
                 }
+                m_OwnerWorksheet.m_Workbook.Saved = false;
                 m_OwnerWorksheet.m_Workbook.m_currDoc.SelectWorksheet(m_sheetName);
-                SLStyle sl = m_OwnerWorksheet.m_Workbook.m_currDoc.CreateStyle();
+                SLStyle sl;
                 for (int col = ucol; col <= lcol; col++)
                 {
                     for (int row = urow; row <= lrow; row++)
                     {
+                        // Each cell keeps its own style; only the number format changes.
+                        sl = m_OwnerWorksheet.m_Workbook.m_currDoc.GetCellStyle(row, col);
                         sl.FormatCode = m_NumberFormat;
                         m_OwnerWorksheet.m_Workbook.m_currDoc.SetCellStyle(row, col, sl);
                     }
@@ -153,6 +157,7 @@ namespace OpenXMLExcelFacade
             set
             {
                 m_Value = value;
+                m_OwnerWorksheet.m_Workbook.Saved = false;
                 m_OwnerWorksheet.m_Workbook.m_currDoc.SelectWorksheet(m_sheetName);
                 for (int col = ucol; col <= lcol; col++)
                 {
@@ -276,8 +281,8 @@ namespace OpenXMLExcelFacade
                 char[] digits = "123456789".ToCharArray();
                 Range ret = null;
                 j = m_Name.IndexOfAny(digits);
-                // Requires at least one letter before the row digits. Otherwise the key is treated
-                // as a defined name.
+                // Requires at least one letter before the row digits, and a column within the
+                // sheet. Otherwise the key is treated as a defined name.
                 if (j > 0)
                 {
                     scolName = m_Name.Substring(0, j);
@@ -287,10 +292,15 @@ namespace OpenXMLExcelFacade
                         ret = new Range(m_App, m_OwnerWorksheet,uSheetName);
                         ret.urow = ret.lrow = Convert.ToInt32(scol);
                         ret.ucol = ret.lcol = Extension.computeColumnIndex(scolName);
-                        // The column name is kept only for column numbers from 1 to 16299.
-                        if (ret.ucol <16300 && ret.ucol > 0)
+                        // Only column numbers from 1 to 16384 (XFD) make a cell reference; letters
+                        // past that, as in a defined name such as "Data2024", do not.
+                        if (ret.ucol <= 16384 && ret.ucol > 0)
                         {
                             ret.ucolName = scolName;
+                        }
+                        else
+                        {
+                            ret = null;
                         }
                     }
                     catch

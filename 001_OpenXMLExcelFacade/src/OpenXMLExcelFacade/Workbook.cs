@@ -11,6 +11,7 @@ namespace OpenXMLExcelFacade
         Workbooks m_Owner;
         public Names m_Dict;
         protected bool n_Exist;
+        protected bool m_TempCopy;
 
         public Application Application
         {
@@ -30,7 +31,7 @@ namespace OpenXMLExcelFacade
         public bool Saved
         {
             get;
-            private set;
+            internal set;
         }
         public string Name
         {
@@ -74,19 +75,20 @@ namespace OpenXMLExcelFacade
                 if (template != null)
                 {
                     Name = newName;
+                    m_TempCopy = true;
                     Extension.closeSpreadsheet(template);
                 }
             }
             catch { ;}
 
             n_Exist = true;
-            // If the file cannot be opened, an empty document is used and n_Exist is false, so
-            // Save writes a new file at Name.
+            // If there is no file yet, an empty document is used and n_Exist is false, so Save
+            // writes a new file at Name; an existing file that cannot be opened throws.
             try
             {
                 m_currDoc = new SLDocument(Name);
             }
-            catch
+            catch when (!System.IO.File.Exists(Name))
             {
                 m_currDoc = null;
             }
@@ -97,8 +99,8 @@ namespace OpenXMLExcelFacade
             }
             ActiveWorksheet = null;
             Worksheets = new Worksheets(p, this);
-            // Starts unsaved so the first Save writes. Once Saved is true, further Save and SaveAs
-            // calls return without writing.
+            // Starts unsaved so the first Save writes. Once Saved is true, further Save calls
+            // return without writing until a Range edit sets it back to false.
             Saved = false;
         }
         public bool Save()
@@ -124,16 +126,17 @@ namespace OpenXMLExcelFacade
         }
         public bool SaveAs(string fileName)
         {
-            if (Saved)
+            // Saving under another name writes even when nothing changed since the last save.
+            if (Saved && fileName == Name)
             {
                 return true;
             }
             m_currDoc.SaveAs(fileName);
-            // After saving elsewhere, the file at Name is deleted when the paths differ. Name
-            // itself is not updated.
+            // After saving elsewhere, the temp copy of a template at Name is deleted; a file the
+            // workbook was opened from stays. Name itself is not updated.
             try
             {
-                if (Name != fileName)
+                if (m_TempCopy && Name != fileName)
                 {
                     System.IO.File.Delete(Name);
                 }
@@ -144,16 +147,12 @@ namespace OpenXMLExcelFacade
         }
         public void Close(bool saveChanges = true)
         {
-            try
-            {
-                if (saveChanges)
-                    Save();
-                else
-                    m_currDoc.CloseWithoutSaving();
-            }
-            catch { }
-            // Errors while saving or closing are swallowed. The workbook is then removed from its
-            // owner by its current Name.
+            // Errors while saving or closing reach the caller, and the workbook stays with its owner.
+            if (saveChanges)
+                Save();
+            else
+                m_currDoc.CloseWithoutSaving();
+            // The workbook is then removed from its owner by its current Name.
             Saved = true;
             try
             {
