@@ -16,7 +16,7 @@ as_postgres() { runuser -u postgres -- psql -qtA -c "$1"; }
   as_postgres "CREATE ROLE norreports LOGIN PASSWORD 'norreports'"
 [ "$(as_postgres "SELECT 1 FROM pg_database WHERE datname = 'norreports_test'")" = 1 ] ||
   as_postgres "CREATE DATABASE norreports_test OWNER norreports"
-PGPASSWORD=norreports PGOPTIONS="-c client_min_messages=warning" psql -v ON_ERROR_STOP=1 -q -h localhost -U norreports -d norreports_test -f 002_ValdevelNorReports/db/schema.sql
+PGPASSWORD=norreports PGOPTIONS="-c client_min_messages=warning" psql -v ON_ERROR_STOP=1 -q -h localhost -U norreports -d norreports_test -f ValdevelNorReports/db/schema.sql
 grep -q '^\[NorReportsTest\]' /etc/odbc.ini 2>/dev/null || cat >> /etc/odbc.ini <<'INI'
 [NorReportsTest]
 Driver = PostgreSQL Unicode

@@ -1,5 +1,5 @@
 // Does a macro caller's part on the COM facade: writes a workbook, then opens it again and
-// prints what the Get calls return. Usage: dotnet run --project 001_OpenXMLExcelFacade/example -- out.xlsx
+// prints what the Get calls return. Usage: dotnet run --project OpenXMLExcelFacade/example -- out.xlsx
 using System;
 
 var path = args.Length > 0 ? args[0] : "example.xlsx";
