@@ -26,7 +26,7 @@ namespace Valdevel.NorReports
     }
 
     /// <summary>
-    /// Writes the reports of one run on a BackgroundWorker, so that a window gets Progressing1 and
+    /// Writes the reports of one run on a BackgroundWorker, so that a window gets Progressing and
     /// Finished on its own thread. The items are the measurement files, or else the values read
     /// from the database through ODBC. Each report is a copy of the template whose first worksheet
     /// holds the measurement: name, mode, then one row per value under the headers Time,
@@ -37,7 +37,7 @@ namespace Valdevel.NorReports
         readonly Log m_Log;
         BackgroundWorker m_Worker;
 
-        public event EventHandler<ReportGeneratorProgressingEventArgs> Progressing1;
+        public event EventHandler<ReportGeneratorProgressingEventArgs> Progressing;
         public event EventHandler<ReportGeneratorFinishedEventArgs> Finished;
 
         public ReportGenerator(Log log)
@@ -52,7 +52,7 @@ namespace Valdevel.NorReports
         {
             m_Worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             m_Worker.DoWork += (sender, e) => e.Result = Generate((BackgroundWorker)sender, args);
-            m_Worker.ProgressChanged += (sender, e) => Progressing1?.Invoke(this, (ReportGeneratorProgressingEventArgs)e.UserState);
+            m_Worker.ProgressChanged += (sender, e) => Progressing?.Invoke(this, (ReportGeneratorProgressingEventArgs)e.UserState);
             m_Worker.RunWorkerCompleted += (sender, e) => Finished?.Invoke(this, (ReportGeneratorFinishedEventArgs)e.Result);
             m_Worker.RunWorkerAsync();
         }

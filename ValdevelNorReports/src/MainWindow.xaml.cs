@@ -128,7 +128,7 @@ namespace Valdevel.NorReports
                 // Each run builds a new generator; Finished is unhooked in its handler, so events
                 // from an earlier run do not fire again.
                 _reportGenerator = new ReportGenerator((Application.Current as App).NorReportsLog);
-                _reportGenerator.Progressing1 += new EventHandler<ReportGeneratorProgressingEventArgs>(ReportGenerator_Progressing);
+                _reportGenerator.Progressing += new EventHandler<ReportGeneratorProgressingEventArgs>(ReportGenerator_Progressing);
                 _reportGenerator.Finished += new EventHandler<ReportGeneratorFinishedEventArgs>(ReportGenerator_Finished);
                 _reportGenerator.GenerateExcelReport(_commandArgs);
             }
@@ -249,7 +249,7 @@ namespace Valdevel.NorReports
                 _dlgPleaseWait.IsProgressBarIndeterminate = true;
 
                 _reportGenerator = new ReportGenerator((Application.Current as App).NorReportsLog);
-                _reportGenerator.Progressing1 += new EventHandler<ReportGeneratorProgressingEventArgs>(ReportGenerator_Progressing);
+                _reportGenerator.Progressing += new EventHandler<ReportGeneratorProgressingEventArgs>(ReportGenerator_Progressing);
                 _reportGenerator.Finished += new EventHandler<ReportGeneratorFinishedEventArgs>(ReportGenerator_Finished);
                 _reportGenerator.GenerateExcelReport(_commandArgs);
             }
