@@ -66,14 +66,14 @@ namespace Valdevel.NorReports
                     // the rest of its text, so "/silent" gives "silent". An empty argument makes
                     // Substring throw, which ends the program through the catch below.
                     int idxCharSep = strArg.IndexOf(':');
-                    String strSwitc;
+                    String strSwitch;
                     if (idxCharSep >= 0)
-                        strSwitc = strArg.Substring(1, idxCharSep);
+                        strSwitch = strArg.Substring(1, idxCharSep);
                     else
-                        strSwitc = strArg.Substring(1, strArg.Length - 1);
+                        strSwitch = strArg.Substring(1, strArg.Length - 1);
                     // Switch names are case-insensitive. Values keep their case.
-                    strSwitc = strSwitc.ToLower();
-                    if (strSwitc == "f:")
+                    strSwitch = strSwitch.ToLower();
+                    if (strSwitch == "f:")
                     {
                         // The value starts after the first colon only, so it may hold more colons.
                         // "/rdp:C:\out" gives the switch "rdp:" and the value "C:\out".
@@ -89,84 +89,84 @@ namespace Valdevel.NorReports
                         String strlogf = String.Format("Command line parameter f: {0}", strFileNames);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "u:")
+                    else if (strSwitch == "u:")
                     {
                         // The user and password values are not written to the log, unlike the
                         // other switches.
                         String strUser = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         CommandLineArgs.DatabaseReportGeneratorArgs.User = strUser;
                     }
-                    else if (strSwitc == "p:")
+                    else if (strSwitch == "p:")
                     {
                         String strPassword = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         CommandLineArgs.DatabaseReportGeneratorArgs.Password = strPassword;
                     }
-                    else if (strSwitc == "dsn:")
+                    else if (strSwitch == "dsn:")
                     {
                         CommandLineArgs.DatabaseReportGeneratorArgs.DSN = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter dsn: {0}", CommandLineArgs.DatabaseReportGeneratorArgs.DSN);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "dbin:")
+                    else if (strSwitch == "dbin:")
                     {
                         CommandLineArgs.DatabaseReportGeneratorArgs.InstrumentName = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter dbin: {0}", CommandLineArgs.DatabaseReportGeneratorArgs.InstrumentName);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "dbmn:")
+                    else if (strSwitch == "dbmn:")
                     {
                         CommandLineArgs.DatabaseReportGeneratorArgs.MeasurementName = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter dbmn: {0}", CommandLineArgs.DatabaseReportGeneratorArgs.MeasurementName);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "dt:")
+                    else if (strSwitch == "dt:")
                     {
                         String strDateTimeFromTo = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         ParseDateTimeFromTo(strDateTimeFromTo);
                         String strlogf = String.Format("Command line parameter dt: {0}", strDateTimeFromTo);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "d:")
+                    else if (strSwitch == "d:")
                     {
                         String strDateFromTo = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         ParseDateFromTo(strDateFromTo);
                         String strlogf = String.Format("Command line parameter d: {0}", strDateFromTo);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "t:")
+                    else if (strSwitch == "t:")
                     {
                         String strTimeFromTo = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         ParseTimeFromTo(strTimeFromTo);
                         String strlogf = String.Format("Command line parameter t: {0}", strTimeFromTo);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "xt:")
+                    else if (strSwitch == "xt:")
                     {
                         CommandLineArgs.ReportTemplate = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter xt: {0}", CommandLineArgs.ReportTemplate);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "rdp:")
+                    else if (strSwitch == "rdp:")
                     {
                         CommandLineArgs.ReportDestinationFolder = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter rdp: {0}", CommandLineArgs.ReportDestinationFolder);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "rfn:")
+                    else if (strSwitch == "rfn:")
                     {
                         CommandLineArgs.ReportFileName = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter rfn: {0}", CommandLineArgs.ReportFileName);
                         NorReportsLog.Append(strlogf);
                     }
-                    else if (strSwitc == "overwrite")
+                    else if (strSwitch == "overwrite")
                     {
                         CommandLineArgs.OverwriteExistingReport = true;
                     }
-                    else if (strSwitc == "nots")
+                    else if (strSwitch == "nots")
                     {
                         CommandLineArgs.TimestampReportFileName = false;
                     }
-                    else if (strSwitc == "gui:")
+                    else if (strSwitch == "gui:")
                     {
                         String strGuiLevel = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter gui: {0}", strGuiLevel);
@@ -178,11 +178,11 @@ namespace Valdevel.NorReports
                         else
                             CommandLineArgs.GuiLevel = 2;
                     }
-                    else if (strSwitc == "silent")
+                    else if (strSwitch == "silent")
                     {
                         CommandLineArgs.GuiLevel = 0;
                     }
-                    else if (strSwitc == "standard:")
+                    else if (strSwitch == "standard:")
                     {
                         String strStandard = strArg.Substring(idxCharSep + 1, strArg.Length - idxCharSep - 1);
                         String strlogf = String.Format("Command line parameter standard: {0}", strStandard);
@@ -194,7 +194,7 @@ namespace Valdevel.NorReports
                         else
                             CommandLineArgs.StandardAllInOne = false;
                     }
-                    else if (strSwitc == "excel")
+                    else if (strSwitch == "excel")
                     {
                         System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo("C:\\Users\\jdoe.EXAMPLE\\Documents\\Excel Templates\\Template2.xltm");
                         startInfo.Arguments = "/e /p \"c:\\temp\"";

@@ -22,19 +22,19 @@ namespace OpenXMLExcelFacade {
     
     public uint addCellFormat(SpreadsheetDocument spreadsheet, CellFormat f) {
       Stylesheet ss = spreadsheet.WorkbookPart.WorkbookStylesPart.Stylesheet;
-      CellFormats cM = ss.CellFormats;
+      CellFormats cellFormats = ss.CellFormats;
       // This returns the old Count as the new index and increases Count, like createCellFormat.
-      uint fId = ((uint)(cM.Count));
-      cM.Append(f);
-      cM.Count = fId + 1;
+      uint fId = ((uint)(cellFormats.Count));
+      cellFormats.Append(f);
+      cellFormats.Count = fId + 1;
       return fId;
     }
     
     public CellFormat getCellFormat(SpreadsheetDocument spreadsheet, uint formatId) {
       Stylesheet ss = spreadsheet.WorkbookPart.WorkbookStylesPart.Stylesheet;
-      CellFormats cM = ss.CellFormats;
+      CellFormats cellFormats = ss.CellFormats;
       uint pos = 0;
-      foreach (CellFormat f in cM) {
+      foreach (CellFormat f in cellFormats) {
         if ((pos == formatId)) {
           return f;
         }
@@ -123,8 +123,8 @@ namespace OpenXMLExcelFacade {
       return stylesheet;
     }
     
-    public UInt32Value getStyleIndex(Stylesheet styles0, string styleName) {
-      CellStyles cellStyles = styles0.CellStyles;
+    public UInt32Value getStyleIndex(Stylesheet styleSheet, string styleName) {
+      CellStyles cellStyles = styleSheet.CellStyles;
       int refIndex = -1;
       foreach (CellStyle cs in cellStyles) {
         if ((cs.Name.Value == styleName)) {
@@ -132,12 +132,12 @@ namespace OpenXMLExcelFacade {
           break;
         }
       }
-      CellStyleFormats cSFs = styles0.CellStyleFormats;
+      CellStyleFormats cSFs = styleSheet.CellStyleFormats;
       // ElementAt throws when styleName is not found, because refIndex stays -1. The style format
       // is copied, so the lookup leaves the workbook's own style formats as they are.
-      CellFormat csf0 = (CellFormat)cSFs.Elements<CellFormat>().ElementAt(refIndex).CloneNode(true);
+      CellFormat styleFormat = (CellFormat)cSFs.Elements<CellFormat>().ElementAt(refIndex).CloneNode(true);
       UInt32Value retVal = null;
-      CellFormats cFs = styles0.CellFormats;
+      CellFormats cFs = styleSheet.CellFormats;
       // First() throws if no cell format refers to the style, so the null branch below never runs
       // from this lookup.
       CellFormat cf = cFs.Descendants<CellFormat>().Where(s => ((long)(s.FormatId) == refIndex)).First();
@@ -151,18 +151,18 @@ namespace OpenXMLExcelFacade {
       }
       if ((cf == null)) {
         cFs.Count = (cFs.Count + 1);
-        csf0.FormatId.Value = ((uint)(refIndex));
-        cFs.Append(csf0);
+        styleFormat.FormatId.Value = ((uint)(refIndex));
+        cFs.Append(styleFormat);
         retVal = cFs.Count;
       }
       else {
         foreach (OpenXmlAttribute attr in cf.GetAttributes()) {
           System.Console.WriteLine(attr.Value);
           System.Console.WriteLine(attr.LocalName);
-          csf0.SetAttribute(attr);
+          styleFormat.SetAttribute(attr);
         }
       }
-      styles0.Save();
+      styleSheet.Save();
       return retVal;
     }
     
@@ -237,14 +237,14 @@ namespace OpenXMLExcelFacade {
     public string getColumnName(int columnIndex) {
       int dividend = columnIndex;
       string columnName = String.Empty;
-      int modthod;
+      int modulo;
       while ((dividend > 0)) {
-        // Same bijective base-26 scheme as computeColumnName: 28 gives modthod 1, then "B", then
+        // Same bijective base-26 scheme as computeColumnName: 28 gives modulo 1, then "B", then
         // dividend (28 - 1) / 26 = 1, which gives "A", so the result is "AB". Zero or negative
         // input returns an empty string.
-        modthod = ((dividend - 1) % 26);
-        columnName = String.Concat(Convert.ToChar((65 + modthod)).ToString(), columnName);
-        dividend = ((dividend - modthod) / 26);
+        modulo = ((dividend - 1) % 26);
+        columnName = String.Concat(Convert.ToChar((65 + modulo)).ToString(), columnName);
+        dividend = ((dividend - modulo) / 26);
       }
       return columnName;
     }
@@ -319,18 +319,18 @@ namespace OpenXMLExcelFacade {
       sDict retVal = new sDict();
       WorkbookPart wp = spreadsheet.WorkbookPart;
       DefinedNames dn = wp.Workbook.DefinedNames;
-      char[] spliChar = new char[] {'!'};
+      char[] splitChar = new char[] {'!'};
       if (dn != null) {
-        string[] tsps;
+        string[] textParts;
         string oname;
         foreach (DefinedName d in dn) {
           oname = d.Name.Value;
-          tsps = d.Text.Split(spliChar);
+          textParts = d.Text.Split(splitChar);
           // Only names of the form Sheet!ref are kept, keyed as "Sheet!Name". Broken references
           // (#REF!) and multi-area definitions are dropped. A duplicate key makes Add throw.
           if (((d.Text != "#REF!") &&
-                (tsps.Length == 2))) {
-            oname = (tsps[0] + ('!' + oname));
+                (textParts.Length == 2))) {
+            oname = (textParts[0] + ('!' + oname));
             retVal.Add(oname, d.Text);
           }
         }
@@ -339,9 +339,9 @@ namespace OpenXMLExcelFacade {
     }
     
     public string lookupCellRef(sDict dict, string cellName, string currentSheet, out string sheetname, out string col, out string row) {
-      char[] spliChars = new char[] {'!', '$'};
-      char[] spliChar = new char[] {'!'};
-      string[] cellarr = cellName.Split(spliChar);
+      char[] splitChars = new char[] {'!', '$'};
+      char[] splitChar = new char[] {'!'};
+      string[] cellarr = cellName.Split(splitChar);
       string s;
       if ((cellarr.Length == 1)) {
         if ((currentSheet != null)) {
@@ -351,12 +351,12 @@ namespace OpenXMLExcelFacade {
         else {
           // With no current sheet, this matches the first entry whose name part equals cellName,
           // across all sheets. First() throws if nothing matches.
-          s = dict.Where((kv) => kv.Key.Split(spliChars).ElementAt(1) == cellName).First().Value;
+          s = dict.Where((kv) => kv.Key.Split(splitChars).ElementAt(1) == cellName).First().Value;
         }
       } else {
         s = dict[cellName];
       }
-      string[] stmp = s.Split(spliChars);
+      string[] stmp = s.Split(splitChars);
       sheetname = null;
       row = null;
       col = null;
@@ -654,8 +654,8 @@ namespace OpenXMLExcelFacade {
     
     public void closeSpreadsheet(SpreadsheetDocument spreadsheetDocument) {
       if ((spreadsheetDocument != null)) {
-        WorkbookPart workbookpart1 = spreadsheetDocument.WorkbookPart;
-        workbookpart1.Workbook.Save();
+        WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+        workbookPart.Workbook.Save();
         spreadsheetDocument.Close();
       }
     }

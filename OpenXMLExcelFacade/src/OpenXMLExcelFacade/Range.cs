@@ -252,7 +252,7 @@ namespace OpenXMLExcelFacade
             {
                 // For example, "Sheet1!$B$3:$D$5" yields sheet "Sheet1", upper corner B3 and lower
                 // corner D5.
-                string scol = "-1";
+                string srow = "-1";
                 string scolName = "";
                 string uSheetName = "";
                 string lname = "";
@@ -286,11 +286,11 @@ namespace OpenXMLExcelFacade
                 if (j > 0)
                 {
                     scolName = m_Name.Substring(0, j);
-                    scol = m_Name.Substring(j);
+                    srow = m_Name.Substring(j);
                     try
                     {
                         ret = new Range(m_App, m_OwnerWorksheet,uSheetName);
-                        ret.urow = ret.lrow = Convert.ToInt32(scol);
+                        ret.urow = ret.lrow = Convert.ToInt32(srow);
                         ret.ucol = ret.lcol = Extension.computeColumnIndex(scolName);
                         // Only column numbers from 1 to 16384 (XFD) make a cell reference; letters
                         // past that, as in a defined name such as "Data2024", do not.

@@ -10,7 +10,7 @@ namespace OpenXMLExcelFacade
         internal SLDocument m_currDoc;
         Workbooks m_Owner;
         public Names m_Dict;
-        protected bool n_Exist;
+        protected bool m_Exist;
         protected bool m_TempCopy;
 
         public Application Application
@@ -81,8 +81,8 @@ namespace OpenXMLExcelFacade
             }
             catch { ;}
 
-            n_Exist = true;
-            // If there is no file yet, an empty document is used and n_Exist is false, so Save
+            m_Exist = true;
+            // If there is no file yet, an empty document is used and m_Exist is false, so Save
             // writes a new file at Name; an existing file that cannot be opened throws.
             try
             {
@@ -95,7 +95,7 @@ namespace OpenXMLExcelFacade
             if (m_currDoc == null)
             {
                 m_currDoc = new SLDocument();
-                n_Exist = false;
+                m_Exist = false;
             }
             ActiveWorksheet = null;
             Worksheets = new Worksheets(p, this);
@@ -109,7 +109,7 @@ namespace OpenXMLExcelFacade
             {
                 return true;
             }
-            if (n_Exist)
+            if (m_Exist)
             {
                 m_currDoc.Save();
             }
