@@ -56,10 +56,9 @@ namespace Valdevel.NorReports
             {
                 // Arguments are read in order, so a later switch overrides an earlier one, for
                 // example "gui:" after "silent". Unknown switches are ignored.
-                foreach (String strTmp in e.Args)
+                foreach (String strArg in e.Args)
                 {
                     char[] cTrim = { ' ' };
-                    String strArg = strTmp;
                     // The switch is the text after the first character up to and including the
                     // first colon, so "/f:a.xml" gives "f:". Switches that take a value are
                     // therefore matched with their trailing colon. An argument with no colon keeps

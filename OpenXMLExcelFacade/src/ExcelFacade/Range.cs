@@ -79,7 +79,7 @@ namespace ExcelFacade
                         nStyleIndex = m_App.m_OpenXMLExcel.addCellFormat(m_currDoc, newFormat);
                     }
                     // Set the styleIndex for the new cell to the newly created one.
-                    myCell.StyleIndex = (uint)nStyleIndex;
+                    myCell.StyleIndex = nStyleIndex;
                 }
             }
         }

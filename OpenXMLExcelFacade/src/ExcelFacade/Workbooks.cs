@@ -24,8 +24,7 @@ namespace ExcelFacade
         /// </summary>
         public Workbook Add(string name)
         {
-            Workbook wb = new Workbook(m_App, name);
-            return wb;
+            return new Workbook(m_App, name);
         }
     }
 }

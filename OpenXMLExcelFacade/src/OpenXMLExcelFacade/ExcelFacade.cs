@@ -49,7 +49,7 @@ namespace OpenXMLExcelFacade
 		{
             // Row and column are cast to uint, so a negative argument wraps to a very large number
             // instead of failing here.
-            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, (object)value, CellValues.Number, true, m_StyleIndex);
+            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, value, CellValues.Number, true, m_StyleIndex);
 		}
 
 		/// <summary>
@@ -77,7 +77,7 @@ namespace OpenXMLExcelFacade
 		[ComVisible(true)]
 		public void PutFloat(int row, int col, double value)
 		{
-            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, (object)value, CellValues.Number, true, m_StyleIndex);
+            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, value, CellValues.Number, true, m_StyleIndex);
 		}
 
 		/// <summary>
@@ -106,7 +106,7 @@ namespace OpenXMLExcelFacade
 		{
             // The date string is stored as given with the Date cell type; no conversion to a
             // serial number happens here.
-            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, (object)value, CellValues.Date, true, m_StyleIndex);
+            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, value, CellValues.Date, true, m_StyleIndex);
 		}
 
 		/// <summary>
@@ -131,7 +131,7 @@ namespace OpenXMLExcelFacade
 		[ComVisible(true)]
 		public void PutString(int row, int col, string value)
 		{
-            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, (object)value, CellValues.String, true, m_StyleIndex);
+            m_ExcelTools.GetCell(m_Worksheet, m_ExcelTools.computeColumnName((uint)col), (uint)row, value, CellValues.String, true, m_StyleIndex);
 		}
 
 		/// <summary>

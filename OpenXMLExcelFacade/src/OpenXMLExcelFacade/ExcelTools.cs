@@ -24,7 +24,7 @@ namespace OpenXMLExcelFacade {
       Stylesheet ss = spreadsheet.WorkbookPart.WorkbookStylesPart.Stylesheet;
       CellFormats cellFormats = ss.CellFormats;
       // This returns the old Count as the new index and increases Count, like createCellFormat.
-      uint fId = ((uint)(cellFormats.Count));
+      uint fId = cellFormats.Count;
       cellFormats.Append(f);
       cellFormats.Count = fId + 1;
       return fId;
@@ -89,9 +89,9 @@ namespace OpenXMLExcelFacade {
         // modulo is taken from dividend - 1 because column letters are bijective base 26 with no
         // zero digit: 26 maps to "Z" rather than "A@", and 27 maps to "AA". Zero yields an empty
         // name.
-        modulo = ((uint)((dividend - 1) % 26));
+        modulo = (dividend - 1) % 26;
         columnName = String.Concat(Convert.ToChar((65 + modulo)).ToString(), columnName);
-        dividend = ((uint)((dividend - modulo) / 26));
+        dividend = (dividend - modulo) / 26;
       }
       return columnName;
     }
@@ -193,7 +193,7 @@ namespace OpenXMLExcelFacade {
       // The new index is the old Count, since the font was appended at the end. Count is bumped by
       // hand because the SDK does not maintain the attribute. If Count is missing or differs from
       // the child count, the returned index will be wrong.
-      UInt32Value retVal = ((UInt32Value)(styleSheet.Fonts.Count));
+      UInt32Value retVal = styleSheet.Fonts.Count;
       styleSheet.Fonts.Count = (styleSheet.Fonts.Count + 1);
       return retVal;
     }
@@ -210,7 +210,7 @@ namespace OpenXMLExcelFacade {
       styleSheet.Fills.Append(fill);
       // Same Count-as-index rule as fonts: with 2 fills already, the new one gets index 2 and
       // Count becomes 3.
-      retVal = ((UInt32Value)(styleSheet.Fills.Count));
+      retVal = styleSheet.Fills.Count;
       styleSheet.Fills.Count = (styleSheet.Fills.Count + 1);
       return retVal;
     }
@@ -229,7 +229,7 @@ namespace OpenXMLExcelFacade {
       }
       styleSheet.CellFormats.Append(cf);
       // Same Count-as-index rule as fonts and fills. This index is what goes into Cell.StyleIndex.
-      UInt32Value retVal = ((UInt32Value)(styleSheet.CellFormats.Count));
+      UInt32Value retVal = styleSheet.CellFormats.Count;
       styleSheet.CellFormats.Count = (styleSheet.CellFormats.Count + 1);
       return retVal;
     }
@@ -251,7 +251,7 @@ namespace OpenXMLExcelFacade {
     
     public Row createContentRow(System.Data.DataRow dataRow, int rowIndex) {
       Row row = new Row();
-      row.RowIndex = ((UInt32Value)(((uint)(rowIndex))));
+      row.RowIndex = (uint)rowIndex;
       uint? styleIndex;
 
       styleIndex = null;
@@ -381,13 +381,12 @@ namespace OpenXMLExcelFacade {
       WorkbookPart wp = null;
       wp = spreadsheet.WorkbookPart;
       s = wp.Workbook.Descendants<Sheet>().Where((x) => (x.Name == sheetName)).First();
-      return ((uint)(s.SheetId));
+      return s.SheetId;
     }
     
     public int getSheetCount(SpreadsheetDocument spreadsheet) {
       WorkbookPart wp = spreadsheet.WorkbookPart;
-      int retVal = wp.Workbook.Descendants<Sheet>().Count();
-      return retVal;
+      return wp.Workbook.Descendants<Sheet>().Count();
     }
     
     public Worksheet getSheetInSequence(SpreadsheetDocument spreadsheet, uint index, out string sheetName) {
@@ -399,8 +398,7 @@ namespace OpenXMLExcelFacade {
         if ((currentIndex == index)) {
           sheetName = s.Name;
           WorksheetPart wp = (WorksheetPart)(wbp.GetPartById(s.Id));
-          Worksheet w = wp.Worksheet;
-          return w;
+          return wp.Worksheet;
         }
         currentIndex = (currentIndex + 1);
       }
@@ -449,7 +447,7 @@ namespace OpenXMLExcelFacade {
           s.Id = spreadsheet.WorkbookPart.GetIdOfPart(wp);
           // The SheetId follows the highest one, which may be above the count of sheets when
           // sheets were removed earlier.
-          s.SheetId = ((uint)(sheets.Elements<Sheet>().Select((x) => (uint)x.SheetId).DefaultIfEmpty(0u).Max() + 1));
+          s.SheetId = sheets.Elements<Sheet>().Select((x) => (uint)x.SheetId).DefaultIfEmpty(0u).Max() + 1;
           s.Name = sheetName;
           
           // Next, append the sheet to the sheets collection
@@ -457,7 +455,7 @@ namespace OpenXMLExcelFacade {
         }
             }
       
-      sheetId = uint.Parse(s.SheetId.ToString());
+      sheetId = s.SheetId;
       wp = (WorksheetPart)(wbp.GetPartById(s.Id));
       return wp.Worksheet;
     }
@@ -654,8 +652,7 @@ namespace OpenXMLExcelFacade {
     
     public void closeSpreadsheet(SpreadsheetDocument spreadsheetDocument) {
       if ((spreadsheetDocument != null)) {
-        WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
-        workbookPart.Workbook.Save();
+        spreadsheetDocument.WorkbookPart.Workbook.Save();
         spreadsheetDocument.Close();
       }
     }
